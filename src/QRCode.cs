@@ -130,8 +130,7 @@ namespace CALRINEX
 					System.Diagnostics.EventLog.CreateEventSource(pFonte, plog);
 				}
 
-				// Always writes as Error, whatever pLogType says.
-				System.Diagnostics.EventLog.WriteEntry(pFonte, pDescricaoMensagem, EventLogEntryType.Error);
+				System.Diagnostics.EventLog.WriteEntry(pFonte, pDescricaoMensagem, pLogType);
 
 				return true;
 			}
