@@ -33,12 +33,24 @@ namespace CALRINEX
 		string gacutil = Path.Combine(directory, "tools\\gacutil.exe");
 
 		string arguments = "-if \"" + Path.Combine(directory, "zxing.dll") + "\"";
-		// Process.Start does not wait, so both gacutil runs may still be going when Install
-		// returns, and their exit codes are never checked.
-		Process.Start(gacutil, arguments);
+		// Each gacutil run is waited for, and one that fails throws, so installutil rolls back.
+		Executar(gacutil, arguments);
 
 		arguments = "-if \"" + Path.Combine(directory, "CALRINEX.dll") + "\"";
-		Process.Start(gacutil, arguments);
+		Executar(gacutil, arguments);
+	}
+
+	private void Executar(string pArquivo, string pArgumentos)
+	{
+		using (Process processo = Process.Start(pArquivo, pArgumentos))
+		{
+			processo.WaitForExit();
+
+			if (processo.ExitCode != 0)
+			{
+				throw new InstallException(pArquivo + " " + pArgumentos + " exited with code " + processo.ExitCode);
+			}
+		}
 	}
 
 	private void GravarLog(string pCaminhoLog, int pIdentyLevel, string pTextToWrite)
