@@ -68,9 +68,10 @@ namespace CALRINEX
 						barcodeWriter.Options = options;/// definições de imagem
 						barcodeWriter.Format = BarcodeFormat.QR_CODE;
 
-						// Writer output is copied into a new Bitmap that the using block disposes
+						// Writer output is copied into a new Bitmap; the using blocks dispose both
 						// once the JPEG is saved.
-						using (System.Drawing.Bitmap bm = new System.Drawing.Bitmap(barcodeWriter.Write(pConteudoQRCode)))
+						using (System.Drawing.Bitmap imagem = barcodeWriter.Write(pConteudoQRCode))
+						using (System.Drawing.Bitmap bm = new System.Drawing.Bitmap(imagem))
 						{
 							SaveImage(bm, caminho);
 							return caminho;
