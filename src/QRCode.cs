@@ -92,19 +92,19 @@ namespace CALRINEX
 
 		}
 
-		private ImageCodecInfo FindImageCode(Guid formatId)
-		{ var decoders = ImageCodecInfo.GetImageEncoders();
-			foreach (var decoder in decoders)
+		private ImageCodecInfo FindImageCodec(Guid formatId)
+		{ var encoders = ImageCodecInfo.GetImageEncoders();
+			foreach (var encoder in encoders)
 			{
-				if (decoder.FormatID == formatId)
-					return decoder;
+				if (encoder.FormatID == formatId)
+					return encoder;
 			}
 			return null;
 		}
 
 		void SaveImage(Bitmap image, string path)
 		{
-			var codec = FindImageCode(System.Drawing.Imaging.ImageFormat.Jpeg.Guid);
+			var codec = FindImageCodec(System.Drawing.Imaging.ImageFormat.Jpeg.Guid);
 			var parameters = new System.Drawing.Imaging.EncoderParameters(1);
 			parameters.Param[0] = new System.Drawing.Imaging.EncoderParameter(System.Drawing.Imaging.Encoder.Quality, Quality);
 			image.Save(path, codec, parameters);
