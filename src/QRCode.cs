@@ -36,17 +36,17 @@ namespace CALRINEX
 				{
 					string filePath = Path.GetTempPath();
 					string pasta = "CALRINEXCODE";
-					string extensao = pConteudoQRCode + "_" + pAltura.ToString() + "_" + pLargura.ToString() + "_" + pMargin.ToString();
+					string nomeArquivo = pConteudoQRCode + "_" + pAltura.ToString() + "_" + pLargura.ToString() + "_" + pMargin.ToString();
 					// The cache file name is the MD5 of content plus height, width and margin, so
 					// the same request always maps to the same file and any change in size gives a
 					// new one.
-					extensao = CreateMD5(extensao) + ".jpg";
+					nomeArquivo = CreateMD5(nomeArquivo) + ".jpg";
 					if (!Directory.Exists(System.IO.Path.Combine(filePath, pasta)))
 					{
 						Directory.CreateDirectory(System.IO.Path.Combine(filePath, pasta));
 					}
 
-					caminho = System.IO.Path.Combine(System.IO.Path.Combine(filePath, pasta), extensao);
+					caminho = System.IO.Path.Combine(System.IO.Path.Combine(filePath, pasta), nomeArquivo);
 
 					// A file that already exists is returned without redrawing, so a bad or
 					// partial image stays until it is deleted from the cache folder.
@@ -168,13 +168,13 @@ namespace CALRINEX
 				string filePath = Path.GetTempPath();
 				string pasta = "CALRINEXCODE";
 				// One log file per day, named by the local date, e.g. Log_20240105.txt.
-				string extensao = "Log_" + DateTime.Now.ToString("yyyyMMdd") + ".txt";
+				string nomeArquivo = "Log_" + DateTime.Now.ToString("yyyyMMdd") + ".txt";
 				if (!Directory.Exists(System.IO.Path.Combine(filePath, pasta)))
 				{
 					Directory.CreateDirectory(System.IO.Path.Combine(filePath, pasta));
 				}
 
-				string caminhoLog = System.IO.Path.Combine(System.IO.Path.Combine(filePath, pasta), extensao);
+				string caminhoLog = System.IO.Path.Combine(System.IO.Path.Combine(filePath, pasta), nomeArquivo);
 
 				if (pEx != null)
 				{
