@@ -116,9 +116,9 @@ namespace CALRINEX
 			{
 				if (pEx != null)
 				{
-					var Message = pEx.Message == null ? "" : pEx.Message.ToString();
+					var Message = pEx.Message == null ? "" : pEx.Message;
 					var InnerException = pEx.InnerException == null ? "" : pEx.InnerException.ToString();
-					var StackTrace = pEx.StackTrace == null ? "" : pEx.StackTrace.ToString();
+					var StackTrace = pEx.StackTrace == null ? "" : pEx.StackTrace;
 
 					pDescricaoMensagem = string.Format("Message: {0};\r\n InnerException: {1};\r\n StackTrace: {2};", Message, InnerException, StackTrace);
 				}
@@ -178,9 +178,9 @@ namespace CALRINEX
 
 				if (pEx != null)
 				{
-					var Message = pEx.Message == null ? "" : pEx.Message.ToString();
+					var Message = pEx.Message == null ? "" : pEx.Message;
 					var InnerException = pEx.InnerException == null ? "" : pEx.InnerException.ToString();
-					var StackTrace = pEx.StackTrace == null ? "" : pEx.StackTrace.ToString();
+					var StackTrace = pEx.StackTrace == null ? "" : pEx.StackTrace;
 
 					pTextToWrite = string.Format("ERROR: Message: {0};\r\n InnerException: {1};\r\n StackTrace: {2};", Message, InnerException, StackTrace);
 				}
